@@ -1,0 +1,8 @@
+using Mirror;
+
+public class PlayerController : NetworkBehaviour
+{
+    public enum ActionState { Normal, Ragdoll, StandUp }
+
+    [SyncVar] public ActionState CurrentActionState;
+}
