@@ -47,7 +47,6 @@ public static class EnemyScene
         return ai;
     }
 
-    // An object with a collider: a patrol point, key or player
     public static GameObject Place(string name, int layer, Vector3 position)
     {
         GameObject obj = new GameObject(name) { layer = layer };

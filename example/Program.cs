@@ -1,4 +1,4 @@
-// The start: plays Unity's part and makes the rest of the game's calls.
+// The start: plays Unity's part and the rest of the game.
 using Mirror;
 using System;
 using UnityEngine;

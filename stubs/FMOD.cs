@@ -1,4 +1,4 @@
-// Stand-in for FMOD, not FMOD itself: with no sound device, a one-shot writes out what played where.
+// Stand-in for FMOD: with no sound device, a one-shot writes out what played where.
 using System;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Stand-in for Mirror, not Mirror itself. One process is the host: an RPC or a command runs in place.
+// Stand-in for Mirror. One process is the host: an RPC or a command runs in place.
 using System;
 using UnityEngine;
 
@@ -34,5 +34,5 @@ public class ClientRpcAttribute : Attribute { }
 
 public class CommandAttribute : Attribute
 {
-    public bool requiresAuthority = true;
+    public bool requiresAuthority;
 }

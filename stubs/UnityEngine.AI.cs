@@ -1,4 +1,4 @@
-// Stand-in for Unity's navigation: one walkable rectangle; an agent walks straight to its destination.
+// Stand-in for Unity's navigation: one walkable rectangle; an agent walks straight to the walkable point nearest its destination, from the next frame.
 using System;
 
 namespace UnityEngine.AI;
@@ -7,22 +7,25 @@ public class NavMeshAgent : Behaviour
 {
     public float speed;
     public float height = 2;
-    private Vector3 _destination;
 
     public bool hasPath { get; private set; }
-    public float remainingDistance => hasPath ? Vector3.Distance(transform.position, _destination) : 0;
+    public bool pathPending { get; private set; }
+    public Vector3 pathEndPosition { get; private set; }
+    public float remainingDistance => hasPath && !pathPending ? Vector3.Distance(transform.position, pathEndPosition) : 0;
 
     public bool SetDestination(Vector3 target)
     {
-        _destination = target;
-        return hasPath = NavMesh.SamplePosition(target, out _, 0, NavMesh.AllAreas);
+        pathPending = hasPath = NavMesh.SamplePosition(target, out NavMeshHit hit, height, NavMesh.AllAreas);
+        pathEndPosition = hit.position;
+        return hasPath;
     }
 
     public void ResetPath() => hasPath = false;
 
     internal void Move(float deltaTime)
     {
-        Vector3 way = _destination - transform.position;
+        pathPending = false;
+        Vector3 way = pathEndPosition - transform.position;
         float distance = way.magnitude;
         if (!enabled || !hasPath || distance == 0)
             return;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine, not Unity itself. Host plays the engine: scene, frames, coroutines.
+// Stand-in for the Unity engine. Host plays the engine: scene, frames, coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -155,11 +155,8 @@ public struct Vector3
 
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
-    public static float Angle(Vector3 from, Vector3 to)
-    {
-        float lengths = from.magnitude * to.magnitude;
-        return lengths == 0 ? 0 : MathF.Acos(Math.Clamp((from.x * to.x + from.y * to.y + from.z * to.z) / lengths, -1, 1)) * 180 / MathF.PI;
-    }
+    public static float Angle(Vector3 from, Vector3 to) =>
+        MathF.Acos(Math.Clamp((from.x * to.x + from.y * to.y + from.z * to.z) / (from.magnitude * to.magnitude), -1, 1)) * 180 / MathF.PI;
 
     public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
 }
@@ -183,7 +180,7 @@ public static class Physics
 {
     public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
         Host.objects.Where(o => o.activeInHierarchy && (layerMask & 1 << o.layer) != 0 && Vector3.Distance(o.transform.position, position) <= radius)
-            .Select(o => o.GetComponent<Collider>()).Where(c => c != null).ToArray();
+            .Select(o => o.GetComponent<Collider>()).Where(c => c).ToArray();
 }
 
 public class Animator : Behaviour

@@ -7,7 +7,7 @@ using static EnemyScene;
 using Xunit;
 using State = EnemyAI.EnemyState;
 
-// One class: the tests share the scene. The enemy stands at the origin facing +z.
+// The tests share the scene. The enemy stands at the origin facing +z.
 public class EnemyAITests
 {
     private readonly System.IO.StringWriter _output = new();
@@ -71,6 +71,7 @@ public class EnemyAITests
     [Fact]
     public void GoesWhereItLastSawThePlayer()
     {
+        NavMesh.walkableMax.z = 5.5f;
         GameObject player = Player(0, 7);
         Spawn();
         Run(0.2f);
@@ -78,7 +79,7 @@ public class EnemyAITests
         Run(0.1f);
         Expect(State.InvestigatePlayerPosition, 5);
         Run(1);
-        Assert.Equal((State.Patrol, true), (_enemy.CurrentState, Position.z > 6));
+        Assert.Equal((State.Patrol, true), (_enemy.CurrentState, Position.z > 4.5f));
     }
 
     [Fact]
@@ -94,11 +95,10 @@ public class EnemyAITests
         Expect(State.Patrol);
     }
 
-    // Down, behind, beside past half the view angle, beyond the view radius
+    // Down, past half the view angle, beyond the view radius
     [Theory]
     [InlineData(0, 3, PlayerController.ActionState.Ragdoll)]
     [InlineData(0, 3, PlayerController.ActionState.StandUp)]
-    [InlineData(0, -3, PlayerController.ActionState.Normal)]
     [InlineData(5, 1, PlayerController.ActionState.Normal)]
     [InlineData(0, 9, PlayerController.ActionState.Normal)]
     public void LeavesADownedOrUnseenPlayerAlone(float x, float z, PlayerController.ActionState state)

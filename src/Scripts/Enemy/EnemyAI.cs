@@ -229,8 +229,8 @@ public class EnemyAI : NetworkBehaviour
         while (CurrentState == EnemyState.InvestigatePlayerPosition)
         {
             _agent.SetDestination(_lastKnownTargetPosition);
-            // Check if arrived at last known position
-            if (Vector3.Distance(transform.position, _lastKnownTargetPosition) < 1)
+            // Check if arrived at last known position, or as near as the path goes
+            if (Vector3.Distance(transform.position, _agent.pathEndPosition) < 1)
                 TransitionToState(EnemyState.Patrol);
 
             CheckForTarget();
@@ -279,7 +279,7 @@ public class EnemyAI : NetworkBehaviour
         while (CurrentState == EnemyState.InvestigateNoise)
         {
             // If reached noise position, return to patrol
-            if (_agent.remainingDistance < 0.5f)
+            if (!_agent.pathPending && _agent.remainingDistance < 0.5f)
                 TransitionToState(EnemyState.Patrol);
             
             CheckForTarget();
