@@ -1,5 +1,6 @@
 using Mirror;
 using System;
+using System.IO;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.AI;
@@ -10,7 +11,7 @@ using State = EnemyAI.EnemyState;
 // The tests share the scene. The enemy stands at the origin facing +z.
 public class EnemyAITests
 {
-    private readonly System.IO.StringWriter _output = new();
+    private readonly StringWriter _output = new();
     private readonly EnemyAI _enemy = Build();
     private NavMeshAgent Agent => _enemy.GetComponent<NavMeshAgent>();
     private Animator Anim => _enemy.GetComponentInChildren<Animator>();

@@ -1,5 +1,6 @@
 using Mirror;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 using FMODUnity;
@@ -22,9 +23,9 @@ public class EnemyAI : NetworkBehaviour
     public EnemyState CurrentState = EnemyState.Idle;
 
     [Header("Animation States")]
-    [SerializeField] private System.Collections.Generic.List<EnemyState> isWalkingStates;
-    [SerializeField] private System.Collections.Generic.List<EnemyState> isAttackingStates;
-    [SerializeField] private System.Collections.Generic.List<EnemyState> isStandingUpStates;
+    [SerializeField] private List<EnemyState> isWalkingStates;
+    [SerializeField] private List<EnemyState> isAttackingStates;
+    [SerializeField] private List<EnemyState> isStandingUpStates;
 
     private NavMeshAgent _agent;
     private Animator _anim;
